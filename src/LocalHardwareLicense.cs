@@ -55,7 +55,7 @@ namespace ClientLicenseLib
 
         public bool IsUpdateExpired()
         {
-            return DateTime.Now.Date > UpdatedOnDate;
+            return DateTime.Now.Date > RequireUpdateByDate;
         }
 
         public LocalHardwareLicense(SerializationInfo info, StreamingContext context)

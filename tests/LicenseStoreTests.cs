@@ -65,6 +65,7 @@ namespace ClientLicenseLib.Tests
             list.AddLicense(overdue);
 
             Assert.Equal(new List<LocalHardwareLicense> { dueSoon, overdue }, list.RequiresUpdateWithinXDays(30));
+            Assert.Equal(new List<LocalHardwareLicense> { overdue }, list.UpdateRequiredLicenses());
             Assert.Equal(5, dueSoon.DaysRemainingForUpdate());
         }
 
