@@ -23,14 +23,16 @@ namespace ClientLicenseLib.Tests
             string file = Directory.GetFiles(outbox, "*.ltf").Single();
 
             string second = NewFolder();
-            RunExample(second, "transfer-from", file);
-            string status = RunExample(second, "status");
+            RunExample(0, second, "transfer-from", file);
+            string status = RunExample(0, second, "status");
             Assert.Contains("licenses: 2", status);
             Assert.Contains("SN-1", status);
-            Assert.Contains("SN-2", RunExample(second, "find", "SN-2"));
+            Assert.Contains("SN-2", RunExample(0, second, "find", "SN-2"));
+            Assert.Contains("license transfer", RunExample(1, second, "retrieve", "HW-1"));
 
-            Assert.Contains("SN-2", RunExample(NewFolder(), "import", file));
+            Assert.Contains("SN-2", RunExample(0, NewFolder(), "import", file));
 
+            Assert.Null(viper.FindLicenseBySerialNumber("SN-1"));
             Assert.Throws<LicenseException>(() => viper.TransferFrom(file));
         }
 
@@ -57,7 +59,7 @@ namespace ClientLicenseLib.Tests
         /// <summary>
         /// Runs the example as another computer: its own registry folder and working folder.
         /// </summary>
-        private static string RunExample(string computer, params string[] command)
+        private static string RunExample(int exitCode, string computer, params string[] command)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono")
             {
@@ -72,7 +74,7 @@ namespace ClientLicenseLib.Tests
             {
                 string output = example.StandardOutput.ReadToEnd();
                 example.WaitForExit();
-                Assert.True(example.ExitCode == 0, output);
+                Assert.True(example.ExitCode == exitCode, output);
                 return output;
             }
         }
