@@ -147,7 +147,7 @@ namespace ClientLicenseLib
         }
         public LocalHardwareLicense FindLicenseBySerialNumber(string serialNumber)
         {
-            return mLicenseProtection.Licenses.FindLicenseBySerailNumber(serialNumber);
+            return mLicenseProtection.Licenses.FindLicenseBySerialNumber(serialNumber);
         }
         public void TransferTo(string directoryPath, List<LocalHardwareLicense> licenses)
         {

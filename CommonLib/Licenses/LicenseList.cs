@@ -33,7 +33,7 @@ namespace CommonLib.Licenses
         }
 
         /// <returns>The license with that serial number, or null when none has it.</returns>
-        public T FindLicenseBySerailNumber(string serialNumber)
+        public T FindLicenseBySerialNumber(string serialNumber)
         {
             return mLicenses.Find(license => license.SerialNumber == serialNumber);
         }
