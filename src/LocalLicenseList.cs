@@ -27,12 +27,10 @@ namespace ClientLicenseLib
         {
             List<LocalHardwareLicense> list = new List<LocalHardwareLicense>();
 
-            foreach (HardwareLicense l in Licenses)
+            foreach (LocalHardwareLicense license in Licenses)
             {
-                LocalHardwareLicense ll = l as LocalHardwareLicense;
-                
-                if(ll.IsUpdateExpired())
-                    list.Add(ll); 
+                if(license.IsUpdateExpired())
+                    list.Add(license); 
             }
 
             return list;
@@ -42,12 +40,10 @@ namespace ClientLicenseLib
         {
             List<LocalHardwareLicense> list = new List<LocalHardwareLicense>();
 
-            foreach (HardwareLicense l in Licenses)
+            foreach (LocalHardwareLicense license in Licenses)
             {
-                LocalHardwareLicense ll = l as LocalHardwareLicense;
-
-                if (ll.IsUpdateRequiredWithinXDays(days))
-                    list.Add(ll);
+                if (license.IsUpdateRequiredWithinXDays(days))
+                    list.Add(license);
             }
 
             return list;
